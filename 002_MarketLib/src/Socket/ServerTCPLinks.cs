@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Market.Lib.Socket
+{
+    public class ServerTCPLinks : List<ServerTcpLink>
+    {
+        // Construtor
+        public ServerTCPLinks() { }
+    }
+}
