@@ -5,7 +5,6 @@ using Market.Vendas.View;
 using Market.Vendas.Model;
 using System.IO;
 using Market.Lib.Functions;
-using Market.Lib.Model;
 using Market.Lib;
 
 namespace Market.Vendas

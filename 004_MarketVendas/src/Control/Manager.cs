@@ -2,7 +2,6 @@ using Market.Lib.Functions;
 using System.Data.SQLite;
 using Npgsql;
 using Market.Vendas.Model.Entity;
-using Market.Vendas.Model.Enums;
 using Market.Vendas.Model;
 using System.IO;
 

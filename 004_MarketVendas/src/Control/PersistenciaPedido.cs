@@ -10,7 +10,6 @@ using Market.Lib.Persistence.Database.SGDB.SQLite;
 using Market.Lib.Socket;
 using Market.Vendas.Model;
 using Market.Vendas.Model.Entity;
-using Market.Vendas.Model.Enums;
 using Market.Vendas.Model.Gestor;
 using Market.Vendas.Model.Mobile;
 

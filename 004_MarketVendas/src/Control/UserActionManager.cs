@@ -85,7 +85,7 @@ namespace Market.Vendas.Control {
             }
         }
 
-        public void AddLogError(string msg, Exception e) {
+        public void AddLogError(string msg, Exception e = null) {
             if (e == null) {
                 AddLog("[ERROR] " + msg, true, true);
             } else {

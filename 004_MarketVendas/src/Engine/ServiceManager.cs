@@ -5,7 +5,6 @@ using Market.Lib.Socket;
 using Market.Vendas.Control;
 using Market.Vendas.Model;
 using Market.Vendas.Model.Entity;
-using MarketVendasServer.Control;
 using Npgsql;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using Market.Lib.Persistence.Database;
 using System.Threading;
 using System.IO;
 using Market.Lib.Persistence.XML;
-using Market.Lib.Functions.Crypto;
 using System.IO.Compression;
 using Ionic.Zip;
 using Market.Lib.Persistence.Database.SGDB.SQLite;
@@ -45,6 +43,8 @@ namespace Market.Vendas.Engine
         public static void InicializarServicos(bool criarNovaThread)
         {
             Inicializando = true;
+            // A stop request from an earlier run must not stop this one.
+            Finalizado = false;
             try
             {
                 // With true, the whole startup runs on a new thread, including the two 2-second
@@ -1007,7 +1007,7 @@ namespace Market.Vendas.Engine
                             // The back-office parameter decides whether customers go straight to
                             // full registration or stay as pre-registrations. Both functions take
                             // the same argument list.
-                            String sql = (Gestor.ParametroMovel.Is_desabilitar_pre_cadastro ? "cadastro.fn_inserir_cliente" : "cadastro.fn_inserir_cliente_pre");
+                            String sql = (Model.Gestor.ParametroMovel.Is_desabilitar_pre_cadastro ? "cadastro.fn_inserir_cliente" : "cadastro.fn_inserir_cliente_pre");
 
                             // Each value is cast to a database domain type, so the function
                             // overload is resolved by those types. The argument order here must

@@ -1,9 +1,7 @@
 using System;
 using Market.Lib.Functions;
-using Market.Lib.Persistence.Configuration;
 using Market.Lib.Persistence.Database;
 using Market.Lib.Persistence.Database.Engine;
-using Market.Vendas.Model.Enums;
 
 namespace Market.Vendas.Model.Gestor {
     [Serializable]
