@@ -34,23 +34,23 @@ namespace Market.Lib.Persistence.Database.SGDB.SQLite
             // Types without a case produce no type name, leaving only " not null" or an empty
             // string.
             switch (dataType.DataType) {
-                case Map.DataType.INTEGER:
+                case Map.DataType.Integer:
                     result += "integer";
                     break;
-                case Map.DataType.CHARACTER:
+                case Map.DataType.Char:
                     result += "char(" + dataType.Size + ")";
                     break;
-                case Map.DataType.VARCHAR:
+                case Map.DataType.Varchar:
                     result += "varchar(" + dataType.Size + ")";
                     break;
-                case Map.DataType.NUMERIC:
+                case Map.DataType.Numeric:
                     // Size is the total digit count and Precision the decimals, so Size 10 and
                     // Precision 2 give "numeric(10,2)".
                     result += "numeric(" + dataType.Size + "," + dataType.Precision + ")";
                     break;
-                case Map.DataType.FLOAT:
-                // FLOAT and DOUBLE both map to the same eight-byte real type.
-                case Map.DataType.DOUBLE:
+                case Map.DataType.Decimal:
+                // Decimal and Double both map to the same eight-byte real type.
+                case Map.DataType.Double:
                     result += "double precision";
                     break;
             }

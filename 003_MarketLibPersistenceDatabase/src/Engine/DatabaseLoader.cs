@@ -445,7 +445,7 @@ namespace Market.Lib.Persistence.Database.Engine
                     Object value = row.GetValue(attr.Name, false);
 
                     // The first static method of the domain marked DomainInterceptValue with type
-                    // Get transforms the raw value. Only that one method runs.
+                    // GetObjectValue transforms the raw value. Only that one method runs.
                     if (attr.Domain != null)
                     {
                         // Caso seja um método estático que intercepta esse atributo
@@ -456,7 +456,7 @@ namespace Market.Lib.Persistence.Database.Engine
                             DomainInterceptValue attrMethod = mi.GetCustomAttribute<DomainInterceptValue>();
                             if (attrMethod != null)
                             {
-                                if (attrMethod.Type == DomainInterceptValueType.Get)
+                                if (attrMethod.Type == DomainInterceptValueType.GetObjectValue)
                                 {
                                     object[] intercetpMethodParameters = new object[] { value };
                                     // The interceptor receives the raw column value as its only

@@ -18,7 +18,7 @@ namespace Market.Lib.Persistence.Database.Map
         {
             // DataType is tested as bit flags. Any overlap with Char or VarChar counts, so
             // combined values also qualify.
-            return (type & (DataType.Char | DataType.VarChar)) > 0;
+            return (type & (DataType.Char | DataType.Varchar)) > 0;
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Market.Lib.Persistence.Database.Map
                           | DataType.DateTime
                           | DataType.Time
                           | DataType.Char
-                          | DataType.VarChar)) > 0;
+                          | DataType.Varchar)) > 0;
         }
     }
 }
