@@ -1,0 +1,8 @@
+namespace Market.Lib.Socket.Ftp
+{
+    public enum FtpAction
+    {
+        Upload,
+        Download
+    }
+}

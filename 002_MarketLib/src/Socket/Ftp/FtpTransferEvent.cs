@@ -1,0 +1,4 @@
+namespace Market.Lib.Socket.Ftp
+{
+    public delegate void FtpTransferEvent(object sender, FtpWorkArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Market.Lib.Socket
+{
+    public delegate void ServerSocketEngineLog(string msg);
+}

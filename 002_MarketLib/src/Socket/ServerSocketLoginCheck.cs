@@ -1,0 +1,4 @@
+namespace Market.Lib.Socket
+{
+    public delegate bool ServerSocketLoginCheck(string user, string pass);
+}
