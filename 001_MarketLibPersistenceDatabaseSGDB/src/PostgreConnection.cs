@@ -21,6 +21,14 @@ namespace Market.Lib.Persistence.Database.SGDB.Postgre
             }
         }
 
+        /// <summary>
+        /// Sem ler Connection, que conectaria.
+        /// </summary>
+        public override bool Connected
+        {
+            get { return connection != null && connection.State != ConnectionState.Closed; }
+        }
+
         public PostgreConnection(string connectionString)
             : base(connectionString, PostgreSGDB.Instance)
         {

@@ -158,7 +158,8 @@ namespace Market.Lib.Persistence.Database.Engine
         }
 
         /// <summary>
-        /// Anotações E do objeto com o valor atual de cada membro; null se obj for null.
+        /// Anotações E do objeto com o valor atual de cada membro; null se obj for null ou se
+        /// nenhum membro tiver a anotação.
         /// </summary>
         public static Dictionary<E, object> GetFields<E>(object obj, FilterField<E> filter = null) where E : Attribute, IBaseFieldAttribute
         {
@@ -179,7 +180,7 @@ namespace Market.Lib.Persistence.Database.Engine
                     }
                 }
             }
-            return result;
+            return result.Count > 0 ? result : null;
         }
 
         /// <summary>
@@ -194,7 +195,7 @@ namespace Market.Lib.Persistence.Database.Engine
                 return null;
             }
             Dictionary<Field, object> result = new Dictionary<Field, object>();
-            foreach (KeyValuePair<Field, object> pair in GetFields<Field>(obj))
+            foreach (KeyValuePair<Field, object> pair in GetFields<Field>(obj) ?? result)
             {
                 KeyValuePair<Field, object> item = new KeyValuePair<Field, object>(pair.Key, GetPersistValue(pair.Key, pair.Value));
                 if (defaults != null)

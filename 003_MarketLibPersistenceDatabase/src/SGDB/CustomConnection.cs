@@ -21,7 +21,7 @@ namespace Market.Lib.Persistence.Database.SGDB
 
         public abstract DbConnection Connection { get; }
 
-        public bool Connected
+        public virtual bool Connected
         {
             get { return Connection != null && Connection.State != ConnectionState.Closed; }
             set
