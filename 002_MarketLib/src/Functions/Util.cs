@@ -22,13 +22,13 @@ namespace Market.Lib.Functions
         }
 
         /// <summary>
-        /// Pasta da aplicação, com a barra no final
+        /// Pasta da aplicação (a do executável; a dos testes sob o executor de testes), com a barra no final
         /// </summary>
         public static string AppDir
         {
             get
             {
-                string dir = AppAssembly != null ? Path.GetDirectoryName(AppAssembly.Location) : AppDomain.CurrentDomain.BaseDirectory;
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
                 if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     dir += Path.DirectorySeparatorChar;
                 return dir;
