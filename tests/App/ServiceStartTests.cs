@@ -69,7 +69,14 @@ namespace Tests.App
                     using (StreamReader r = new StreamReader(client.GetStream()))
                     {
                         client.ReceiveTimeout = 10000;
-                        return r.ReadLine();
+                        string welcome = r.ReadLine();
+                        // a refused login ends the session on the server's side
+                        byte[] login = System.Text.Encoding.ASCII.GetBytes("user nobody\npass nobody\n");
+                        client.GetStream().Write(login, 0, login.Length);
+                        r.ReadToEnd();
+                        // let the session finish on the server before the test stops it
+                        Thread.Sleep(500);
+                        return welcome;
                     }
                 }
                 catch (SocketException)
