@@ -43,7 +43,7 @@ namespace Market.Lib.Functions
         /// </summary>
         public static List<string> Split(this string s, string separator)
         {
-            return new List<string>(s.Split(new string[] { separator }, StringSplitOptions.None));
+            return new List<string>(s.Split(new string[] { separator }, StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

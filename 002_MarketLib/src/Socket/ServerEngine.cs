@@ -111,7 +111,6 @@ namespace Market.Lib.Socket
                 finally
                 {
                     listener.Stop();
-                    _thread.Abort();
                 }
             }
             catch (Exception e)

@@ -189,7 +189,7 @@ namespace Market.Lib.Socket
                                 });
 
                         // Envia
-                        _stream.BeginWrite(msgBytes, 0, msgBytes.Length, callback, null).AsyncWaitHandle.WaitOne();
+                        callback(_stream.BeginWrite(msgBytes, 0, msgBytes.Length, null, null));
                     }
                         
                 }
@@ -304,6 +304,7 @@ namespace Market.Lib.Socket
             }
             
         }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void Stop(bool showDisconnectMsg)
         {
             if (_thread!=null)

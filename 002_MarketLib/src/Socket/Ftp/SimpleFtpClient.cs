@@ -324,7 +324,7 @@ namespace Market.Lib.Socket.Ftp
                 /* Read the Full Response Stream */
                 try
                 {
-                    fileInfo = ftpReader.ReadToEnd();
+                    fileInfo = ftpResponse.LastModified.ToString();
                 }
                 catch (Exception ex)
                 {
