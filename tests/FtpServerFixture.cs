@@ -30,14 +30,20 @@ namespace Tests
         private readonly Process process;
         private readonly StringBuilder log = new StringBuilder();
 
-        public FtpServerFixture()
+        public FtpServerFixture() : this(User, Pass)
+        {
+        }
+
+        /// <summary>A server that accepts the given user and password (those the code under test sends); internal, as
+        /// xunit wants a single public constructor on a fixture.</summary>
+        internal FtpServerFixture(string user, string pass)
         {
             Root = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Port = FreePort();
             string python = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
             ProcessStartInfo psi = new ProcessStartInfo(python, "-c \"" + Script + "\" -i 127.0.0.1 -p " + Port
-                + " -d \"" + Root + "\" -u " + User + " -P " + Pass + " -w");
+                + " -d \"" + Root + "\" -u \"" + user + "\" -P \"" + pass + "\" -w");
             psi.UseShellExecute = false;
             psi.RedirectStandardInput = true;
             psi.RedirectStandardOutput = true;

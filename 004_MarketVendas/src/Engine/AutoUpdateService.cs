@@ -59,7 +59,7 @@ namespace Market.Vendas.Engine
                             LogManager.LogLine("OK");
                         }
 
-                        SimpleFtpClient ftp = new SimpleFtpClient(@"ftp://ftp.updates.example/", "ftp-user", "<FTP_PASSWORD>");                    
+                        SimpleFtpClient ftp = new SimpleFtpClient(Manager.ConfiguracaoXML.Update.FtpAddress, "ftp-user", "<FTP_PASSWORD>");                    
 
                         LogManager.Log("Obtendo arquivo remoto de versões.....");
                         ftp.Download("web/server/versao.xml", filePath);

@@ -14,11 +14,23 @@ namespace Market.Vendas.Model {
             public string Path { get; set; }
         }
 
+        public class UpdateXML {
+            /// <summary>
+            /// FTP address of the update server, which serves web/server/versao.xml,
+            /// MarketVendasServer.zip and MarketVendasServerUpdate.exe.
+            /// </summary>
+            public string FtpAddress { get; set; }
+        }
+
         public DatabaseXML Database { get; set; }
+
+        public UpdateXML Update { get; set; }
 
         public ConfiguracaoXML() {
             Database = new DatabaseXML();
             Database.Path = Util.AppDir + "MarketVendasServer.db3";
+            Update = new UpdateXML();
+            Update.FtpAddress = @"ftp://ftp.updates.example/";
         }
 
         public static ConfiguracaoXML Load(string file) {
