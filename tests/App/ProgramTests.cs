@@ -34,18 +34,8 @@ namespace Tests.App
 
         private Process Run()
         {
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(pasta, "MarketVendasServer.exe") + "\"")
-            {
-                UseShellExecute = false,
-                WorkingDirectory = Path.GetTempPath(),
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            psi.EnvironmentVariables["DISPLAY"] = Display.Name;
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            Process p = Process.Start(psi);
+            Process p = Display.Start("mono", "\"" + Path.Combine(pasta, "MarketVendasServer.exe") + "\"", 120);
             p.BeginOutputReadLine();
-            p.BeginErrorReadLine();
             return p;
         }
 
@@ -74,17 +64,15 @@ namespace Tests.App
                 Assert.False(first.HasExited);
 
                 // Once the first copy is gone, a new one starts again.
-                first.Kill();
-                first.WaitForExit();
-                second.Kill();
-                second.WaitForExit();
+                Display.Stop(first);
+                Display.Stop(second);
                 third = Run();
                 Assert.True(DatabaseReady(60), "no copy starts after the first one ended");
             }
             finally
             {
                 foreach (Process p in new[] { first, second, third })
-                    if (p != null && !p.HasExited) { p.Kill(); p.WaitForExit(); }
+                    Display.Stop(p);
             }
         }
     }

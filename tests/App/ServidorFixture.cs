@@ -44,12 +44,11 @@ namespace Tests.App
 
     /// <summary>
     /// Windows Forms under Mono needs an X display: without DISPLAY an Xvfb is started for the
-    /// test run and stopped when the process ends.
+    /// test run and stopped when the process ends. Programs are started under coreutils' timeout,
+    /// so they end even when this process dies before stopping them.
     /// </summary>
     public static class Display
     {
-        private static Process xvfb;
-
         public static string Name
         {
             get { Ensure(); return Environment.GetEnvironmentVariable("DISPLAY"); }
@@ -61,20 +60,37 @@ namespace Tests.App
             {
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
                     return;
-                var psi = new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1024x768x24")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                xvfb = Process.Start(psi);
-                xvfb.BeginErrorReadLine();
-                string n = xvfb.StandardOutput.ReadLine();
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + n.Trim());
-                EventHandler parar = (s, e) => { try { xvfb.Kill(); } catch { } };
+                Process xvfb = Start("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1024x768x24", 1800);
+                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine().Trim());
+                EventHandler parar = (s, e) => Stop(xvfb);
                 AppDomain.CurrentDomain.ProcessExit += parar;
                 AppDomain.CurrentDomain.DomainUnload += parar;
             }
+        }
+
+        public static Process Start(string program, string args, int seconds)
+        {
+            var psi = new ProcessStartInfo("timeout", seconds + " " + program + " " + args)
+            {
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetTempPath(),
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            if (program != "Xvfb")
+                psi.EnvironmentVariables["DISPLAY"] = Name;
+            Process p = Process.Start(psi);
+            p.ErrorDataReceived += (s, e) => { };
+            p.BeginErrorReadLine();
+            return p;
+        }
+
+        /// <summary>timeout passes the TERM signal on to the program it runs.</summary>
+        public static void Stop(Process p)
+        {
+            if (p == null || p.HasExited) return;
+            Process.Start("kill", "-TERM " + p.Id).WaitForExit();
+            p.WaitForExit(10000);
         }
     }
 }

@@ -76,14 +76,19 @@ namespace Market.Lib.Functions
                 byte[] buffer = new byte[4096];
                 int size = readlink(proc + "cwd", buffer, buffer.Length);
                 string cwd = size > 0 ? Encoding.UTF8.GetString(buffer, 0, size) : null;
-                foreach (string arg in File.ReadAllText(proc + "cmdline").Split('\0'))
+                // Só o programa do processo conta: o próprio argv[0] ou, para o runtime do Mono, o primeiro
+                // argumento que não é opção (um xvfb-run ou timeout que só recebe o caminho não conta)
+                string[] args = File.ReadAllText(proc + "cmdline").Split('\0');
+                bool mono = Path.GetFileName(args[0]).StartsWith("mono");
+                foreach (string arg in args)
                 {
-                    if (arg.Length == 0 || arg.StartsWith("-"))
+                    if (arg.Length == 0 || arg.StartsWith("-") || (mono && arg == args[0]))
                         continue;
                     if (Path.IsPathRooted(arg))
                         paths.Add(arg);
                     else if (cwd != null)
                         paths.Add(Path.Combine(cwd, arg));
+                    break;
                 }
             }
             else

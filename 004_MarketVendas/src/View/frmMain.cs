@@ -17,14 +17,15 @@ namespace Market.Vendas.View
     {
         /// <summary>
         /// TextBox whose writes from worker threads are run on the UI thread. LogManager and
-        /// AutoUpdateService write tbLog and tbErro from the server's threads.
+        /// AutoUpdateService write tbLog and tbErro from the server's threads; the writer waits
+        /// for the text to be shown, as with a direct write.
         /// </summary>
         public class TextBoxLog : TextBox
         {
             public new void AppendText(string text)
             {
                 if (InvokeRequired)
-                    BeginInvoke(new Action(() => base.AppendText(text)));
+                    Invoke(new Action(() => base.AppendText(text)));
                 else
                     base.AppendText(text);
             }
@@ -40,7 +41,7 @@ namespace Market.Vendas.View
                 set
                 {
                     if (InvokeRequired)
-                        BeginInvoke(new Action(() => base.Text = value));
+                        Invoke(new Action(() => base.Text = value));
                     else
                         base.Text = value;
                 }
