@@ -137,9 +137,9 @@ namespace Tests.Update
             AutoUpdateService.ExecutandoAtualizacao = true;
             try
             {
-                string log = Verificar();
+                AutoUpdateService.VerificarNovaVersaoServidor(false);
                 AutoUpdateService.VerificarCompatibilidadeServidor(false);
-                log = frmMain.Instance.tbLog.Text;
+                string log = frmMain.Instance.tbLog.Text;
                 Assert.Contains("CHAMADA DO PROCESSO DE ATUALIZACAO IGNORADA POR JA HAVER UM EXECUÇÃO", log);
                 Assert.Contains("CHAMADA DO PROCESSO DE COMPATIBILIDADE DO SERVIDOR IGNORADA", log);
                 Assert.DoesNotContain("Obtendo", log);
@@ -206,28 +206,16 @@ namespace Tests.Update
                 Manager.ConfiguracaoXML.Database.Path = antes;
                 Manager.ClearCashConfiguracao();
             }
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(pasta, "UpdateHost.exe") + "\"")
-            {
-                UseShellExecute = false,
-                WorkingDirectory = pasta,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            psi.EnvironmentVariables["DISPLAY"] = Display.Name;
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            Process p = Process.Start(psi);
+            Process p = Display.Start("mono", "\"" + Path.Combine(pasta, "UpdateHost.exe") + "\"", 120);
             p.OutputDataReceived += (s, e) => { lock (saida) saida.AppendLine(e.Data); };
-            p.ErrorDataReceived += (s, e) => { lock (saida) saida.AppendLine(e.Data); };
             p.BeginOutputReadLine();
-            p.BeginErrorReadLine();
             return p;
         }
 
         private static void Terminar(Process p, StringBuilder saida)
         {
             bool terminou = p.WaitForExit(60000);
-            if (!terminou)
-                p.Kill();
+            Display.Stop(p);
             p.WaitForExit();
             Assert.True(terminou, "the program did not end: " + saida);
             Assert.Equal(0, p.ExitCode);
