@@ -39,11 +39,12 @@ namespace Market.Lib.Functions
         }
 
         /// <summary>
-        /// Divide pela string separadora
+        /// Divide pela string separadora, sem as partes vazias ("a\r\n" dá só "a": ServerTcpLink.Write
+        /// põe a quebra de volta e não envia uma linha vazia a mais)
         /// </summary>
         public static List<string> Split(this string s, string separator)
         {
-            return new List<string>(s.Split(new string[] { separator }, StringSplitOptions.None));
+            return new List<string>(s.Split(new string[] { separator }, StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

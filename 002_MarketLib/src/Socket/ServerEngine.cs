@@ -110,8 +110,10 @@ namespace Market.Lib.Socket
                 }
                 finally
                 {
-                    listener.Stop();
+                    // Aborta antes de fechar a porta: no Mono, abortar a thread enquanto o Accept
+                    // falha pela porta fechada derruba o processo
                     _thread.Abort();
+                    listener.Stop();
                 }
             }
             catch (Exception e)

@@ -183,8 +183,14 @@ namespace Market.Lib.Socket
                         AsyncCallback callback = new AsyncCallback(
                                 delegate( IAsyncResult ar )
                                 { 
-                                    _stream.EndWrite(ar);
-                                    _stream.Flush();
+                                    // Roda no pool de threads, às vezes depois de Stop fechar o stream:
+                                    // um erro aqui derrubaria o processo
+                                    try
+                                    {
+                                        _stream.EndWrite(ar);
+                                        _stream.Flush();
+                                    }
+                                    catch { }
                                 
                                 });
 

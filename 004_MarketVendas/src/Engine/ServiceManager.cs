@@ -991,6 +991,9 @@ namespace Market.Vendas.Engine
 
                 manager.AddLog("Código de vendedor no Market Gestor: " + usr.cd_vendedor, true, true);
 
+                // The parameters are read now; otherwise the registration below would follow the
+                // values that the last gerar or fat loaded.
+                Model.Gestor.ParametroMovel.Load(usr);
 
                 PostgreConnection connGestor = null;
                 SQLiteConnection connMobile = null;
