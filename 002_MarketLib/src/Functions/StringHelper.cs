@@ -39,8 +39,7 @@ namespace Market.Lib.Functions
         }
 
         /// <summary>
-        /// Divide pela string separadora, sem as partes vazias ("a\r\n" dá só "a": ServerTcpLink.Write
-        /// põe a quebra de volta e não envia uma linha vazia a mais)
+        /// Divide pela string separadora
         /// </summary>
         public static List<string> Split(this string s, string separator)
         {

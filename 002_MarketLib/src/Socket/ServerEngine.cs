@@ -110,9 +110,6 @@ namespace Market.Lib.Socket
                 }
                 finally
                 {
-                    // Aborta antes de fechar a porta: no Mono, abortar a thread enquanto o Accept
-                    // falha pela porta fechada derruba o processo
-                    _thread.Abort();
                     listener.Stop();
                 }
             }

@@ -183,19 +183,13 @@ namespace Market.Lib.Socket
                         AsyncCallback callback = new AsyncCallback(
                                 delegate( IAsyncResult ar )
                                 { 
-                                    // Roda no pool de threads, às vezes depois de Stop fechar o stream:
-                                    // um erro aqui derrubaria o processo
-                                    try
-                                    {
-                                        _stream.EndWrite(ar);
-                                        _stream.Flush();
-                                    }
-                                    catch { }
+                                    _stream.EndWrite(ar);
+                                    _stream.Flush();
                                 
                                 });
 
                         // Envia
-                        _stream.BeginWrite(msgBytes, 0, msgBytes.Length, callback, null).AsyncWaitHandle.WaitOne();
+                        callback(_stream.BeginWrite(msgBytes, 0, msgBytes.Length, null, null));
                     }
                         
                 }
@@ -310,6 +304,7 @@ namespace Market.Lib.Socket
             }
             
         }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void Stop(bool showDisconnectMsg)
         {
             if (_thread!=null)
