@@ -21,21 +21,12 @@ namespace Tests.App
             this.fixture = fixture;
         }
 
-        public static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         /// <summary>A configuration that starts the service on a free port against the stand-in back office.</summary>
         public static Configuracao GoodConfiguration(string ftpFolder)
         {
             return new Configuracao()
             {
-                nr_porta_servidor = FreePort(), ds_endereco_ftp_local = "127.0.0.1", ds_endereco_ftp_externo = "127.0.0.1",
+                nr_porta_servidor = FtpServerFixture.FreePort(), ds_endereco_ftp_local = "127.0.0.1", ds_endereco_ftp_externo = "127.0.0.1",
                 nr_porta_ftp = 2121, nm_usuario_ftp = "movel", ds_senha_ftp = "movel", ds_root_folder_ftp = "/",
                 ds_root_folder_ftp_local = ftpFolder, ds_servidor_banco = "127.0.0.1", nm_banco = "gestor",
                 nr_porta_banco = 5432, nm_usuario_banco = "market", ds_senha_banco = "market"
@@ -114,7 +105,7 @@ namespace Tests.App
             int port = c.nr_porta_servidor;
             if (caso == "porta") c.nr_porta_servidor = 1023;
             if (caso == "ftp") c.nm_usuario_ftp = "";
-            if (caso == "gestor") c.nr_porta_banco = FreePort();
+            if (caso == "gestor") c.nr_porta_banco = FtpServerFixture.FreePort();
             try
             {
                 string log = Start(c);
