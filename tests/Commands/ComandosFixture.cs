@@ -69,6 +69,8 @@ namespace Tests.Commands
             // Found by Usuario.Find(" ") if the blank name were ever looked up.
             new Usuario { nm_usuario = " ", ds_senha = " ", cd_vendedor = 10, Novo = true }.Persist();
             Manager.ClearCashConfiguracao();
+            // The update checks that the gate and "update" start go to 127.0.0.1, where nothing listens.
+            Manager.ConfiguracaoXML.Update.FtpAddress = "ftp://127.0.0.1:" + FtpServerFixture.FreePort() + "/";
             ServiceManager.InicializarServicos(false);
             Assert.True(ServiceManager.ServicosExecutando());
         }
