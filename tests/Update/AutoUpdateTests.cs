@@ -44,12 +44,18 @@ namespace Tests.Update
 
         public void Dispose()
         {
-            restaurar.Reverse();
-            foreach (Action a in restaurar)
-                a();
-            ftp.Dispose();
-            try { Directory.Delete(pasta, true); } catch { }
-            File.Delete(Util.AppDir + "MarketVendasServer.zip");
+            try
+            {
+                restaurar.Reverse();
+                foreach (Action a in restaurar)
+                    a();
+            }
+            finally
+            {
+                ftp.Dispose();
+                try { Directory.Delete(pasta, true); } catch { }
+                File.Delete(Util.AppDir + "MarketVendasServer.zip");
+            }
         }
 
         /// <summary>versao.xml (VersaoXML's format), the zip and the built stand-in updater on the update server.</summary>
