@@ -166,13 +166,15 @@ namespace Market.Lib.Persistence.Database.SGDB
         }
 
         /// <summary>
-        /// Desfaz a transação inteira, em qualquer nível.
+        /// Desfaz a transação inteira, em qualquer nível. Uma transação já encerrada (um Commit que
+        /// falhou) não tem mais conexão e não é desfeita de novo.
         /// </summary>
         public void Rollback(IDbTransaction transaction)
         {
             TransactionCount = 0;
             this.transaction = null;
-            transaction.Rollback();
+            if (transaction.Connection != null)
+                transaction.Rollback();
         }
 
         public void Dispose()

@@ -321,7 +321,7 @@ namespace Market.Lib.Socket.Ftp
                 StreamReader ftpReader = new StreamReader(ftpStream);
                 /* Store the Raw Response */
                 string fileInfo = null;
-                /* Read the Full Response Stream */
+                /* Read the modification date that the server answered */
                 try
                 {
                     fileInfo = ftpResponse.LastModified.ToString();
