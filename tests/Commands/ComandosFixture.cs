@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -55,10 +54,7 @@ namespace Tests.Commands
             Manager.ConfiguracaoXML.Database.Path = Path.Combine(Pasta, "MarketVendasServer.db3");
             ServerDatabaseStruct.Syncronize();
 
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Porta = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            Porta = FtpServerFixture.FreePort();
             new Configuracao
             {
                 nr_porta_servidor = Porta, ds_endereco_ftp_local = "127.0.0.1", ds_endereco_ftp_externo = "localhost", nr_porta_ftp = 2121,
