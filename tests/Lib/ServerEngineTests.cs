@@ -77,7 +77,7 @@ namespace Tests.Lib
 
         private void Send(string line)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(line + "\n");
+            byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
             client.GetStream().Write(bytes, 0, bytes.Length);
         }
 
@@ -125,6 +125,15 @@ namespace Tests.Lib
             Assert.Equal("5000 feito a|b c", Say("cmd a \"b c\""));
             Assert.Equal("cmd a \"b c\"", rawCommand);
             Assert.Equal("1500 Comando desconhecido: nada x \"y z\"", Say("nada x \"y z\""));
+
+            // Two commands in one write, and a UTF-8 character split between two writes.
+            Assert.Equal("5000 feito ação", Say("cmd ação\ncmd b"));
+            Assert.Equal("5000 feito b", reader.ReadLine());
+            byte[] split = Encoding.UTF8.GetBytes("cmd é\n");
+            client.GetStream().Write(split, 0, 5);
+            Thread.Sleep(300);
+            client.GetStream().Write(split, 5, split.Length - 5);
+            Assert.Equal("5000 feito é", reader.ReadLine());
             Send("quit");
             AssertClosedByServer(null);
         }

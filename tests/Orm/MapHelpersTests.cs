@@ -16,6 +16,8 @@ namespace Tests.Orm
         public float Vl_preco { get; set; }
         [FieldView(DisplayText = "Quantidade Total", DataType = DataType.Decimal, Description = "Soma")]
         public float Qt_total { get; set; }
+        [FieldView(DisplayTextImp = "Obs.")]
+        public string Ds_obs { get; set; }
     }
 
     public class MapHelpersTests
@@ -27,7 +29,7 @@ namespace Tests.Orm
             dictionary.Add(typeof(ProdutoPreco));
 
             // A field without a view is left out; a field's view is listed once, under the column.
-            Assert.Equal(2, dictionary.Count);
+            Assert.Equal(3, dictionary.Count);
             Assert.Null(dictionary.GetColumnInfo("cd_produto"));
             ColumnInfo preco = dictionary.GetColumnInfo("vl_preco");
             Assert.Same(preco, dictionary.GetColumnInfo("Vl_preco"));
@@ -40,6 +42,7 @@ namespace Tests.Orm
             Assert.Equal("Quantidade Total", total.DisplayText);
             Assert.Equal("Quantidade .", total.DisplayTextImp);
             Assert.Equal("Soma", total.ToolTip);
+            Assert.Equal("Obs.", dictionary.GetColumnInfo("Ds_obs").DisplayTextImp);
         }
 
         [Fact]

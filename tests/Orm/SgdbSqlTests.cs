@@ -165,6 +165,11 @@ namespace Tests.Orm
                 Assert.Contains("Nenhum campo foi identificado", Assert.Throws<MException>(() => sql.GetDML_Delete(table, noKey, true)).Message);
                 Assert.Contains("Nenhum valor informado", Assert.Throws<MException>(() => sql.GetDML_Where(new Dictionary<Field, object>())).Message);
                 Assert.Equal("delete from rota\nwhere cd_cliente = 0\nand   nr_dia = 1;", sql.GetDML_Delete(table, noKey, false));
+                // ignoreEmptyWhere lets an update through without a where; a delete by every field matches a null one.
+                Assert.Equal("update rota\nset\n  cd_cliente = 0,\n  nr_dia = 1;", sql.GetDML_Update(table, noKey, new Dictionary<Field, object>(), true));
+                db.Create(typeof(Vendedor));
+                db.Exec("insert into vendedor values (9, null)");
+                Assert.Equal(1, db.Conn.ExecuteNonQuery(sql.GetDML_Delete(new Vendedor() { Cd_vendedor = 9 }, false)));
 
                 // The object and its table annotation are checked before any SQL is built.
                 Assert.Throws<MException>(() => sql.GetDML_Insert(null, out bool r1));

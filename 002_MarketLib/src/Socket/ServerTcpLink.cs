@@ -18,6 +18,10 @@ namespace Market.Lib.Socket
         private NetworkStream _stream;
         private Thread _thread;
 
+        // O que uma leitura trouxe além do fim do comando, e os bytes UTF-8 de um caractere partido entre leituras
+        private string _pending = "";
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+
         // Contra de painel auxiliar que impede que um comando (Thread nova) comece antes do outro terminar
         private int _lockCommandsCount;
 
@@ -122,22 +126,25 @@ namespace Market.Lib.Socket
             {
                 string eot = _engine.EndCommandToken;              
                 byte[] buffer = new byte[BUFFER_SIZE];
-                string result = "";
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(BUFFER_SIZE)];
+                string result = _pending;
 
                 while (Connected)
                 {
                     try
                     {
+                        int end = result.IndexOf(eot, StringComparison.Ordinal);
+                        if (end >= 0)
+                        {
+                            _pending = result.Substring(end + eot.Length);
+                            result = result.Remove(end).Trim();
+                            break;
+                        }
                         _stream.ReadTimeout = timeoutSeconds == -1 ? -1 : timeoutSeconds * 1000;
                         int readed = _stream.Read(buffer, 0, BUFFER_SIZE);
                         if (readed > 0)
                         {
-                            result += Encoding.ASCII.GetString(buffer, 0, readed);
-                            if (result.EndsWith(eot))
-                            {
-                                result = result.Remove(result.Length - eot.Length, eot.Length).Trim();
-                                break;                                
-                            }
+                            result += new string(chars, 0, _decoder.GetChars(buffer, 0, readed, chars, 0));
                         }
                         else
                         {

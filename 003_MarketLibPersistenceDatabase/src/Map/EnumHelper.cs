@@ -29,8 +29,8 @@ namespace Market.Lib.Persistence.Database.Map
             string valueDescription = value.ToString();
 
             // Looks up the enum field named by ToString(). A combined flags value or an undefined
-            // number has no such field, so GetField returns null here.
-            EnumAttribute attribute = (EnumAttribute)(value.GetType().GetField(valueDescription)).GetCustomAttribute(typeof(EnumAttribute), false);
+            // number has no such field: there is no attribute then, and the name is used.
+            EnumAttribute attribute = (EnumAttribute)value.GetType().GetField(valueDescription)?.GetCustomAttribute(typeof(EnumAttribute), false);
             // The attribute only takes effect when DisplayText is set. Otherwise the member name,
             // as returned by ToString(), is used.
             if (attribute != null && attribute.DisplayText != null)
@@ -50,9 +50,9 @@ namespace Market.Lib.Persistence.Database.Map
             if (value == null)
                 throw new ArgumentNullException("value");
             
-            // Uses the same field lookup as GetDisplayText, so it has the same limit on values
-            // that are not declared as members.
-            EnumAttribute attribute = (EnumAttribute)(value.GetType().GetField(value.ToString())).GetCustomAttribute(typeof(EnumAttribute), false);
+            // Uses the same field lookup as GetDisplayText: a value that is not declared as a
+            // member has no attribute.
+            EnumAttribute attribute = (EnumAttribute)value.GetType().GetField(value.ToString())?.GetCustomAttribute(typeof(EnumAttribute), false);
             // EnumAttribute.Value overrides what gets persisted. Without it, the result of
             // value.GetHashCode() is returned.
             if (attribute != null && attribute.Value != null)

@@ -288,7 +288,7 @@ namespace Market.Lib.Persistence.Database.Map
             {
                 // Escreve somente as primeiras 12 caracteres na
                 // memoria do relatório
-                string valor = (this.DisplayText.Length > MAX_DESC_IMP) ? this.DisplayText.Substring(0, 11) + "." : this.DisplayText;
+                string valor = (this.DisplayText != null && this.DisplayText.Length > MAX_DESC_IMP) ? this.DisplayText.Substring(0, 11) + "." : this.DisplayText;
 
                 // An explicitly assigned DisplayTextImp wins over the truncated DisplayText.
                 if (!this.displayTextImp.Equals(string.Empty))

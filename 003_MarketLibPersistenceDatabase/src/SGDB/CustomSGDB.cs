@@ -162,7 +162,7 @@ namespace Market.Lib.Persistence.Database.SGDB
                 {
                     result += "  " + this.GetSQLPart_FieldName(pair.Key) + " = " + this.GetSQLPart_FieldValue(pair.Key, pair.Value) + ",\n";
                 }
-                result = result.Remove(result.Length - 2) + "\nwhere " + this.GetDML_Where(where, true) + ";";
+                result = result.Remove(result.Length - 2) + (DictionaryHelper.IsEmpty(where) ? "" : "\nwhere " + this.GetDML_Where(where, true)) + ";";
             }
             return result;
         }
@@ -206,7 +206,7 @@ namespace Market.Lib.Persistence.Database.SGDB
                     }
                     throw ex;
                 }
-                result = "delete from " + this.GetSQLPart_TableName(table) + "\nwhere " + whereStatement + ";";
+                result = "delete from " + this.GetSQLPart_TableName(table) + (StringHelper.IsEmpty(whereStatement, true) ? "" : "\nwhere " + whereStatement) + ";";
             }
             return result;
         }
@@ -280,7 +280,7 @@ namespace Market.Lib.Persistence.Database.SGDB
             foreach (KeyValuePair<Field, object> pair in values)
             {
                 if (!filterOnlyPK || pair.Key.IsPK)
-                    result += $"{(alias.IsEmpty(true) ? "" : alias + ".") + this.GetSQLPart_FieldName(pair.Key)} = {this.GetSQLPart_FieldValue(pair.Key, pair.Value)}\nand   ";
+                    result += $"{(alias.IsEmpty(true) ? "" : alias + ".") + this.GetSQLPart_FieldName(pair.Key)} {(pair.Value == null ? "is" : "=")} {this.GetSQLPart_FieldValue(pair.Key, pair.Value)}\nand   ";
             }
             if (result.Length >= 7)
             {

@@ -92,6 +92,8 @@ namespace Market.Lib.Socket.Ftp
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                ftpStream?.Close();
+                ftpResponse?.Close();
                 throw ex;
             }
             /* Return */
@@ -232,6 +234,7 @@ namespace Market.Lib.Socket.Ftp
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             /* Return */
             return;
@@ -263,6 +266,7 @@ namespace Market.Lib.Socket.Ftp
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             /* Return */
             return;
@@ -293,6 +297,7 @@ namespace Market.Lib.Socket.Ftp
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             /* Return */
             return;
@@ -380,7 +385,7 @@ namespace Market.Lib.Socket.Ftp
                 /* Get the FTP Server's Response Stream */
                 StreamReader ftpReader = new StreamReader(ftpStream);
                 /* Store the Raw Response */
-                string directoryRaw = null;
+                string directoryRaw = "";
                 /* Read Each Line of the Response and Append a Pipe to Each Line for Easy Parsing */
                 try
                 {
@@ -401,7 +406,7 @@ namespace Market.Lib.Socket.Ftp
                 /* Return the Directory Listing as a string Array by Parsing 'directoryRaw' with the Delimiter you Append (I use | in This Example) */
                 try
                 {
-                    string[] directoryList = directoryRaw.Split("|".ToCharArray());
+                    string[] directoryList = directoryRaw.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     return directoryList;
                 }
                 catch (Exception ex)
@@ -439,7 +444,7 @@ namespace Market.Lib.Socket.Ftp
                 /* Get the FTP Server's Response Stream */
                 StreamReader ftpReader = new StreamReader(ftpStream);
                 /* Store the Raw Response */
-                string directoryRaw = null;
+                string directoryRaw = "";
                 /* Read Each Line of the Response and Append a Pipe to Each Line for Easy Parsing */
                 try
                 {
@@ -460,7 +465,7 @@ namespace Market.Lib.Socket.Ftp
                 /* Return the Directory Listing as a string Array by Parsing 'directoryRaw' with the Delimiter you Append (I use | in This Example) */
                 try
                 {
-                    string[] directoryList = directoryRaw.Split("|".ToCharArray());
+                    string[] directoryList = directoryRaw.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     return directoryList;
                 }
                 catch (Exception ex)
