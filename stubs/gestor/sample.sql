@@ -83,7 +83,9 @@ insert into sistema.tb_parametro values
 insert into orcamento.tb_orcamento (cd_orcamento, nr_loja, cd_base_cliente, cd_base_vendedor, cd_plano_pgto, cd_pauta, cd_movimento_tipo,
   tp_situacao, vl_total, pr_acrescimo_prazo_pgto, ds_acrescimo_prazo_pgto, dt_inc, dt_liberacao, dt_recebimento, dt_emissao_nota_fiscal)
   select 500, 1, 100, 10, 2, 1, 33, 'K', 78.50, 2.5, '30 DIAS', m, m, m, m from (select date_trunc('month', now()) + interval '12 hours' as m) x
-  union all select 501, 1, 100, 10, 1, 1, 33, 'F', 12.00, 0, 'A VISTA', now(), now(), null, null;
+  union all select 501, 1, 100, 10, 1, 1, 33, 'F', 12.00, 0, 'A VISTA', now(), now(), null, null
+  union all select 502, 1, 103, 11, 1, 1, 33, 'F', 8.90, 0, 'A VISTA', now(), now(), null, null;
 insert into orcamento.tb_orcamento_item (cd_orcamento, nr_item, nr_produto, qt_item, vl_venda_original, vl_venda_original_com_acrescimo,
-  vl_venda_final) values (500, 1, 1001, 2, 25.90, 25.90, 25.90), (500, 2, 1002, 3, 8.50, 8.50, 8.90), (501, 1, 1003, 1, 12.00, 12.00, 12.00);
+  vl_venda_final) values (500, 1, 1001, 2, 25.90, 25.90, 25.90), (500, 2, 1002, 3, 8.50, 8.50, 8.90), (501, 1, 1003, 1, 12.00, 12.00, 12.00),
+  (502, 1, 1002, 1, 8.90, 8.90, 8.90);
 insert into orcamento.tb_orcamento_parcela values (500, 1, 'N', 78.50, current_date + 30), (501, 1, 'S', 12.00, current_date);

@@ -1,5 +1,6 @@
 using System.Data.SQLite;
 using System.IO;
+using System.Threading;
 using Market.Vendas.Control;
 using Market.Vendas.Model;
 using Market.Vendas.Model.Entity;
@@ -92,6 +93,24 @@ namespace Tests.App
             Assert.Equal(3, bia.cd_vendedor);
             Assert.True(bia.is_habilita_pauta_supervisor);
             Assert.Single(Usuario.Load().FindAll(u => u.nm_usuario == "bia"));
+
+            // An accented name is saved once and deleted.
+            Usuario joao = new Usuario() { nm_usuario = "joão", ds_senha = "3", cd_vendedor = 5, Novo = true };
+            joao.Persist();
+            joao.Persist();
+            Assert.Single(Usuario.Load().FindAll(u => u.nm_usuario == "joão"));
+            joao.Excluir = true;
+            joao.Persist();
+            Assert.Null(Usuario.Find("joão"));
+
+            // A save waits while another connection holds the database's write lock.
+            using (SQLiteConnection other = Manager.GetServerConnection())
+            {
+                Manager.GetSQLiteCommand(other, "begin immediate").ExecuteNonQuery();
+                Thread commit = new Thread(() => { Thread.Sleep(1000); Manager.GetSQLiteCommand(other, "commit").ExecuteNonQuery(); });
+                commit.Start();
+                try { bia.Persist(); } finally { commit.Join(); }
+            }
         }
     }
 }

@@ -108,6 +108,7 @@ namespace Tests.Commands
                 "select cd_cliente from cliente where cd_cliente < 1000 or cd_base_vendedor <> 10 order by 1",
                 "select cd_cliente, nr_documento, ds_especie, vl_saldo from receber order by 1, 2",
                 "select cd_cliente, nr_dia from rota_dia order by 1, 2",
+                "select count(*) from historico_venda where cd_cliente = 103",
                 "select bi_foto from produto_foto" }).ToArray());
             foreach (string t in Tabelas)
                 Assert.NotEqual("0", d["select count(*) from " + t][0]);
@@ -116,6 +117,8 @@ namespace Tests.Commands
             Assert.Equal(new[] { "100 1001 DUPLICATA 500", "100 2002 CHEQUE PRE 200", "101 3003 DUPLICATA 300" }, d["select cd_cliente, nr_documento, ds_especie, vl_saldo from receber order by 1, 2"]);
             Assert.Equal(ComandosFixture.Pg("select string_agg(cd_base_cliente || ' ' || nr_dia, ',' order by cd_base_cliente, nr_dia) from cadastro.tb_vendedor_rota_dia where cd_base_vendedor = 10"),
                 string.Join(",", d["select cd_cliente, nr_dia from rota_dia order by 1, 2"]));
+            // The history of another seller's client stays out.
+            Assert.Equal(new[] { "0" }, d["select count(*) from historico_venda where cd_cliente = 103"]);
             foreach (string foto in d["select bi_foto from produto_foto"])
                 using (Image img = Image.FromStream(new MemoryStream(Convert.FromBase64String(foto))))
                     Assert.Equal(new object[] { ImageFormat.Jpeg, 512, 204 }, new object[] { img.RawFormat, img.Width, img.Height });

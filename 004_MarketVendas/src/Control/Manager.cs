@@ -53,8 +53,9 @@ namespace Market.Vendas.Control{
 
         public static SQLiteCommand GetSQLiteCommand(SQLiteConnection conn) {
             SQLiteCommand cmd = conn.CreateCommand();
-            // A timeout of 0 means no limit, so long SQLite operations are not cut off.
-            cmd.CommandTimeout = 0;
+            // System.Data.SQLite gives up at once on a locked database with a timeout of 0 and counts
+            // the timeout in milliseconds, so the largest that fits (about 24 days) waits for the lock.
+            cmd.CommandTimeout = int.MaxValue / 1000;
             return cmd;
         }
 

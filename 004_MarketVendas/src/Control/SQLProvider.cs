@@ -622,10 +622,10 @@ order by
     }
 
     /// <summary>
-    /// The text has no vendor filter, so it returns visible order history for every client from the
-    /// last year, ordered by client and then sale date.
+    /// Visible order history from the last year of the seller's clients (of every client when the
+    /// user sees all clients), ordered by client and then sale date.
     /// </summary>
-    private static string GetSelectHistoricoVenda()
+    private static string GetSelectHistoricoVenda(bool todosClientes)
     {
       return @"select
                       o.cd_base_cliente as cd_cliente,
@@ -644,7 +644,8 @@ order by
                            on p.cd_plano_pgto = o.cd_plano_pgto
                     where  o.dt_inc >= current_date - interval '1 year'
                     and   o.is_visivel = 'S'
-                    and   oi.is_visivel = 'S'
+                    and   oi.is_visivel = 'S'" + (todosClientes ? "" : @"
+                    and   o.cd_base_cliente in (select c.cd_base_cliente from cadastro.tb_cliente c where c.cd_base_vendedor = :cd_base_vendedor)") + @"
                     order by
                       1, 2";
     }
@@ -698,7 +699,7 @@ order by
         case MobileTable.RotaDia:
           return GetSelectRotaDia();
         case MobileTable.HistoricoVenda:
-          return GetSelectHistoricoVenda();
+          return GetSelectHistoricoVenda(usuario != null && usuario.is_todos_clientes);
         case MobileTable.ProdutoPanfleto:
           return GetSelectProdutoPanfleto();
         case MobileTable.GradeClassificacao:

@@ -61,7 +61,7 @@ namespace Market.Vendas.Engine
 
             ArrayHelper.ForEach(lines, (l) =>
             {
-                if (l.Length > maxLength)
+                if (l.Trim().Length > maxLength)
                     maxLength = l.Trim().Length;
             });
 

@@ -1202,7 +1202,7 @@ namespace Market.Vendas.Engine
                 });
 
                 // Only an empty list is rejected here. A missing year makes pars[1] throw, and
-                // that error is only logged by the inner catch, so the client gets no error line.
+                // that error reaches the client through the outer catch.
                 if (pars.Count == 0)
                 {
                     throw new Exception("Nenhum parâmetro de entrada informado.");
@@ -1347,6 +1347,7 @@ namespace Market.Vendas.Engine
                     catch (Exception ex)
                     {
                         LogManager.LogError(ex);
+                        throw;
                     }
                     finally
                     {
@@ -1502,6 +1503,7 @@ namespace Market.Vendas.Engine
                     catch (Exception ex)
                     {
                         LogManager.LogError(ex);
+                        throw;
                     }
                     finally
                     {

@@ -49,7 +49,7 @@ namespace Market.Vendas.Model.Entity {
             if (StringHelper.IsEmpty(ds_endereco_ftp_externo) || StringHelper.IsEmpty(ds_endereco_ftp_local) || nr_porta_ftp == 0 || StringHelper.IsEmpty(nm_usuario_ftp) || StringHelper.IsEmpty(ds_senha_ftp)) {
                 return "Configurações de FTP incompletas!";
             }
-            if (StringHelper.IsEmpty(ds_servidor_banco) || StringHelper.IsEmpty(nm_banco)|| nr_porta_banco == 0|| StringHelper.IsEmpty(nm_usuario_banco) || StringHelper.IsEmpty(ds_servidor_banco)) {
+            if (StringHelper.IsEmpty(ds_servidor_banco) || StringHelper.IsEmpty(nm_banco)|| nr_porta_banco == 0|| StringHelper.IsEmpty(nm_usuario_banco) || StringHelper.IsEmpty(ds_senha_banco)) {
                 return "Configurações de acesso ao Market Gestor incompletas!";
             }
             try {

@@ -42,7 +42,7 @@ namespace Market.Vendas.Model.Entity {
                         if (nm_usuario != null) {
                             cmd.Parameters.Add("nm_usuario", DbType.String).Value = nm_usuario;
                         }
-                        System.Data.SQLite.SQLiteDataReader reader = cmd.ExecuteReader();
+                        using (System.Data.SQLite.SQLiteDataReader reader = cmd.ExecuteReader())
                         while (reader.Read()) {
                             Usuario o = new Usuario();
                             o.nm_usuario = DataReaderHelper.GetString(reader, "nm_usuario");
@@ -77,8 +77,8 @@ namespace Market.Vendas.Model.Entity {
             using (System.Data.SQLite.SQLiteConnection conn = Manager.GetServerConnection()) {
                 try {
                     using (System.Data.SQLite.SQLiteCommand cmd = Manager.GetSQLiteCommand(conn)) {
-                        cmd.CommandText = "delete from usuario where upper(nm_usuario) = :nm_usuario_excluir";
-                        cmd.Parameters.Add("nm_usuario_excluir", DbType.String).Value = this.nm_usuario.ToUpper();
+                        cmd.CommandText = "delete from usuario where upper(nm_usuario) = upper(:nm_usuario_excluir)";
+                        cmd.Parameters.Add("nm_usuario_excluir", DbType.String).Value = this.nm_usuario;
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
                         if (!Excluir) {

@@ -6,7 +6,7 @@ namespace Market.Vendas.Model.Mobile {
     public class PedidoParcela {
         [Field(Name = "cd_pedido", Domain = typeof(DmInt), IsPK=true)]
         public Pedido Pedido { get; set; }
-        [Field(Name = "nr_parcela", Domain = typeof(DmInt), NotNull=true)]
+        [Field(Name = "nr_parcela", Domain = typeof(DmInt), IsPK=true, NotNull=true)]
         public int Nr_Parcela { get; set; }
         [Field(Name = "is_entrada", Domain = typeof(DmChar), NotNull=true)]
         public String IsEntrada { get; set; }        
