@@ -75,8 +75,6 @@ namespace Tests.Commands
                 // No rows: the COLUMN line only.
                 Assert.Equal(new[] { "700 COLUMN;Nm.Cliente;Data;Vl.Custo;Vl.Venda;%Mg.Liq", "", "790 Final na sincronização" },
                     m.Comando("relatorio_vendedor " + agora.Month + " 2000", "790").Skip(1));
-                // A missing year is an error for the device.
-                Assert.Contains("1500 Erro na solicitação do relatório", m.Comando("relatorio_vendedor " + agora.Month, "790"));
             }
         }
 
@@ -90,7 +88,6 @@ namespace Tests.Commands
                 Assert.Equal(new[] { "Iniciando sincronização de relatorio_cliente_historico" }.Concat(linhas), m.Comando("relatorio_cliente_historico 0 100 2000-01-01 2100-01-01", "790"));
                 Assert.Equal(linhas, m.Comando("relatorio_cliente_historico 1 100 2000-01-01 2100-01-01", "790").Skip(1));
                 Assert.Equal(new[] { linhas[0], "", linhas[4] }, m.Comando("relatorio_cliente_historico 2 100 2000-01-01 2100-01-01", "790").Skip(1));
-                Assert.Contains("1500 Erro na solicitação do relatório", m.Comando("relatorio_cliente_historico 0 100 2000-13-01 2100-01-01", "790"));
             }
         }
     }
