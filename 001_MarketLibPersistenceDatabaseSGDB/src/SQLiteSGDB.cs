@@ -34,23 +34,23 @@ namespace Market.Lib.Persistence.Database.SGDB.SQLite
             // Types without a case produce no type name, leaving only " not null" or an empty
             // string.
             switch (dataType.DataType) {
-                case Map.DataType.Integer:
+                case DataType.Integer:
                     result += "integer";
                     break;
-                case Map.DataType.Char:
+                case DataType.Char:
                     result += "char(" + dataType.Size + ")";
                     break;
-                case Map.DataType.Varchar:
+                case DataType.Varchar:
                     result += "varchar(" + dataType.Size + ")";
                     break;
-                case Map.DataType.Numeric:
+                case DataType.Numeric:
                     // Size is the total digit count and Precision the decimals, so Size 10 and
                     // Precision 2 give "numeric(10,2)".
                     result += "numeric(" + dataType.Size + "," + dataType.Precision + ")";
                     break;
-                case Map.DataType.Decimal:
+                case DataType.Decimal:
                 // Decimal and Double both map to the same eight-byte real type.
-                case Map.DataType.Double:
+                case DataType.Double:
                     result += "double precision";
                     break;
             }
