@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using System.Security.Permissions;
-using Ionic.Zip;
 
 namespace Market.Lib
 {

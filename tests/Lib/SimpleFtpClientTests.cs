@@ -99,7 +99,7 @@ namespace Tests.Lib
             Assert.Equal(12000, client.GetFileSize("lista/dados.bin"));
             Assert.Equal(modified.ToLocalTime(), DateTime.Parse(client.GetFileCreatedDateTime("lista/dados.bin")));
             Assert.Equal(new[] { "dados.bin" }, client.DirectoryListSimple("lista"));
-            Assert.Matches(@"^-\S+\s.* 12000 .* dados\.bin$", Assert.Single(client.directoryListDetailed("lista")));
+            Assert.Matches(@"^-\S+\s.* 12000 .* dados\.bin$", Assert.Single(client.DirectoryListDetailed("lista")));
         }
     }
 }

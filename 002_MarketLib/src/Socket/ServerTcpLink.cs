@@ -141,10 +141,10 @@ namespace Market.Lib.Socket
                             break;
                         }
                         _stream.ReadTimeout = timeoutSeconds == -1 ? -1 : timeoutSeconds * 1000;
-                        int readed = _stream.Read(buffer, 0, BUFFER_SIZE);
-                        if (readed > 0)
+                        int bytesRead = _stream.Read(buffer, 0, BUFFER_SIZE);
+                        if (bytesRead > 0)
                         {
-                            result += new string(chars, 0, _decoder.GetChars(buffer, 0, readed, chars, 0));
+                            result += new string(chars, 0, _decoder.GetChars(buffer, 0, bytesRead, chars, 0));
                         }
                         else
                         {
@@ -185,7 +185,7 @@ namespace Market.Lib.Socket
                             linha = linha + END_LINE;
 
                         // Função de callback para envio da mensagem
-                        byte[] msgBytes = System.Text.UTF8Encoding.UTF8.GetBytes(linha);
+                        byte[] msgBytes = Encoding.UTF8.GetBytes(linha);
                         
                         AsyncCallback callback = new AsyncCallback(
                                 delegate( IAsyncResult ar )

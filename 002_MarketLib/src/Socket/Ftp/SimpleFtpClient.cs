@@ -349,7 +349,7 @@ namespace Market.Lib.Socket.Ftp
             {
                 Console.WriteLine(ex.ToString());
             }
-            /* Return an Empty string Array if an Exception Occurs */
+            /* Return an Empty string if an Exception Occurs */
             return "";
         }
 
@@ -423,7 +423,7 @@ namespace Market.Lib.Socket.Ftp
         }
 
         /// Directory File List Detailed
-        public string[] directoryListDetailed(string directory)
+        public string[] DirectoryListDetailed(string directory)
         {
             try
             {
