@@ -296,7 +296,7 @@ namespace Market.Lib.Persistence.Database.SGDB
             if (pars.GetFieldDetail() != null)
             {
                 sqlSelect = "select tr.*\n";
-                sqlFrom = $"from {this.GetSQLPart_TableName((TableAttribute)pars.FieldDetail.ManyToManyTable)} tl\n"
+                sqlFrom = $"from {this.GetSQLPart_TableName(pars.FieldDetail.ManyToManyTable)} tl\n"
                             + $"      join {this.GetSQLPart_TableName(type)} tr\n";
                 string sqlOn = "";
                 foreach (RelationField relation in pars.FieldDetail.ManyFields)
