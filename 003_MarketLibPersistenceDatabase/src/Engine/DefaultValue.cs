@@ -14,10 +14,10 @@ namespace Market.Lib.Persistence.Database.Engine
 
         public DefaultValue()
         {
-            FieldFlags = 0;
+            FieldFlags = FieldFlags.None;
         }
 
-        public DefaultValue(String fieldName, Object value, FieldFlags fieldFlags = 0)
+        public DefaultValue(String fieldName, Object value, FieldFlags fieldFlags = FieldFlags.None)
             : this()
         {
             FieldName = fieldName;
