@@ -33,7 +33,7 @@ namespace Market.Lib.Persistence.Database.Engine
             {
                 // Long captions are cut to 11 characters plus a dot, so "Quantidade Total" (16)
                 // becomes "Quantidade ." (12); captions of up to 12 characters pass unchanged.
-                String dispText = DisplayText.Length > 12 ? (DisplayText.Substring(0, 11) + ".") : DisplayText;
+                String dispText = DisplayText.Length > FieldView.MAX_DESC_IMP ? (DisplayText.Substring(0, 11) + ".") : DisplayText;
                 // An explicit non-empty value wins over the shortened caption. A null value set
                 // from outside makes this Equals call throw.
                 return !displayTextImp.Equals(String.Empty) ? displayTextImp : dispText;
