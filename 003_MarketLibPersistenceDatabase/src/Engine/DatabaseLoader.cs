@@ -161,12 +161,11 @@ namespace Market.Lib.Persistence.Database.Engine
                                              typeof(IConnection),
                                              typeof(LoaderParams) };
 
-                            Object objectHolder = obj;
                             Object[] methodLoadAll_ParamsValue =
-                                new Object[] { objectHolder,
+                                new Object[] { obj,
                                                true,
                                                connection,
-                                               new LoaderParams() {MasterObjectReference = objectHolder, FieldDetail = p.Key}
+                                               new LoaderParams() {MasterObjectReference = obj, FieldDetail = p.Key}
                                                };
 
                             MethodInfo loadAllMethodInfo = typeof(DatabaseLoader).GetMethod("LoadAll", methodLoadAll_ParamsType);
@@ -187,8 +186,7 @@ namespace Market.Lib.Persistence.Database.Engine
                                 // The subclass needs a public parameterless constructor and an Add
                                 // method. Items are copied one by one from the List<T> result.
                                 Object newInstanceCollection = Activator.CreateInstance(type);
-                                System.Collections.IEnumerable ieloadAllResult = loadAllResult as System.Collections.IEnumerable;
-                                System.Collections.IEnumerator enumerator = ieloadAllResult.GetEnumerator();
+                                System.Collections.IEnumerator enumerator = (loadAllResult as System.Collections.IEnumerable).GetEnumerator();
                                 enumerator.Reset();
                                 while (enumerator.MoveNext())
                                 {
@@ -458,10 +456,9 @@ namespace Market.Lib.Persistence.Database.Engine
                             {
                                 if (attrMethod.Type == DomainInterceptValueType.GetObjectValue)
                                 {
-                                    object[] intercetpMethodParameters = new object[] { value };
                                     // The interceptor receives the raw column value as its only
                                     // argument, and its return value replaces it.
-                                    value = mi.Invoke(null, intercetpMethodParameters);
+                                    value = mi.Invoke(null, new object[] { value });
                                     break;
                                 }
                             }
