@@ -269,7 +269,7 @@ namespace Market.Lib.Persistence.Database.Engine
         /// <param name="filter">Cláusula where da consulta Ex..: codigo = :codigo and nome = :nome.</param>
         /// <param name="connection">Conexão onde vai ocorrer a consulta</param>
         /// <returns>Array/Lista de objetos criados a partir dos resultados obtidos pela consulta.</returns>
-        public static List<object> LoadAll(Type type, IConnection connection = null, string filter = "", string groudBy = "", string orderBy = "", LoaderParams pars = null)
+        public static List<object> LoadAll(Type type, IConnection connection = null, string filter = "", string groupBy = "", string orderBy = "", LoaderParams pars = null)
         {
             DatabaseUtils.CheckTableAnnotation(type, MethodBase.GetCurrentMethod());
 
@@ -277,7 +277,7 @@ namespace Market.Lib.Persistence.Database.Engine
 
             SelectParams selectPars = new SelectParams();
             selectPars.Where = filter;
-            selectPars.GroupBy = groudBy;
+            selectPars.GroupBy = groupBy;
             // With no orderBy given, the query orders by "1", the first selected column.
             selectPars.OrderBy = orderBy.IsEmpty(true) ? "1" : orderBy;
 
