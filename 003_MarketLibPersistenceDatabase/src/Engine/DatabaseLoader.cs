@@ -273,8 +273,6 @@ namespace Market.Lib.Persistence.Database.Engine
         {
             DatabaseUtils.CheckTableAnnotation(type, MethodBase.GetCurrentMethod());
 
-            TableAttribute typeTable = DatabaseUtils.GetTable(type);
-
             SelectParams selectPars = new SelectParams();
             selectPars.Where = filter;
             selectPars.GroupBy = groupBy;
