@@ -341,21 +341,21 @@ namespace Market.Lib.Persistence.Database.SGDB
 
         public virtual string GetSQLPart_FieldDeclaration(Field field)
         {
-            string fieldType = field.Name + " ";
+            string declaration = field.Name + " ";
             if (field.Domain == null)
             {
-                fieldType += this.GetSQLPart_CreateObjectDataType(field);
+                declaration += this.GetSQLPart_CreateObjectDataType(field);
             }
             else
             {
-                fieldType += this.GetSQLPart_DomainName(field.Domain);
+                declaration += this.GetSQLPart_DomainName(field.Domain);
             }
 
             if (field.NotNull || (field.Domain != null && Engine.DatabaseUtils.GetDomain(field.Domain).NotNull))
             {
-                fieldType += " not null";
+                declaration += " not null";
             }
-            return fieldType;
+            return declaration;
         }
 
         public virtual string GetSQLPart_DomainName(Domain domain)
@@ -394,15 +394,15 @@ namespace Market.Lib.Persistence.Database.SGDB
             {
                 return "null";
             }
-            FieldTypeDefinition d = null;
+            FieldTypeDefinition definition = null;
             if (field.Domain == null)
             {
-                d = field;
+                definition = field;
             }
             else
             {
-                d = DatabaseUtils.GetDomain(field.Domain);
-                if (d == null)
+                definition = DatabaseUtils.GetDomain(field.Domain);
+                if (definition == null)
                 {
                     throw new MException("Domínio de dados inválido!");
                 }
@@ -413,7 +413,7 @@ namespace Market.Lib.Persistence.Database.SGDB
                 sqlValue += "(" + value.ToString() + ")";
             else
             {
-                switch (d.DataType)
+                switch (definition.DataType)
                 {
                     case DataType.Boolean:
                         sqlValue = this.GetSQLPart_FieldValueBoolean((bool)value);
@@ -437,7 +437,7 @@ namespace Market.Lib.Persistence.Database.SGDB
                         break;
                 }
 
-                if (DataTypeHelper.RequireQuote(d.DataType))
+                if (DataTypeHelper.RequireQuote(definition.DataType))
                 {
                     sqlValue = "'" + sqlValue.Replace("'", "''") + "'";
                 }
