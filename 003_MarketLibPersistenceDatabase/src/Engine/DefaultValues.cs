@@ -14,10 +14,10 @@ namespace Market.Lib.Persistence.Database.Engine
             // Both sides are upper-cased, so "Preco" matches "PRECO". Null names on either side
             // throw.
             fieldName = fieldName.ToUpper();
-            foreach (DefaultValue f in this)
+            foreach (DefaultValue def in this)
             {
-                if (fieldName.Equals(f.FieldName.ToUpper()))
-                    return f;
+                if (fieldName.Equals(def.FieldName.ToUpper()))
+                    return def;
             }
             return null;
         }
