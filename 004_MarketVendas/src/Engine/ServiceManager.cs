@@ -83,15 +83,15 @@ namespace Market.Vendas.Engine
                     // The command table must be filled before Start below, so that no client
                     // connects to a server without handlers.
                     server = new ServerEngine(Manager.Configuracao.nr_porta_servidor, null);
-                    server.CodeOK = "5000";
-                    server.CodeError = "1500";
-                    server.CodeStatus = "1000";
-                    server.CodeLoginOK = "1101";
-                    server.CodeInvalidLogin = "1100";
+                    server.CodeOK = Const.CMD_CODE_OK;
+                    server.CodeError = Const.CMD_CODE_ERROR;
+                    server.CodeStatus = Const.CMD_CODE_STATUS;
+                    server.CodeLoginOK = Const.CMD_CODE_LOGIN_OK;
+                    server.CodeInvalidLogin = Const.CMD_CODE_INVALID_LOGIN;
 
                     server.WelcomeMessage = "Bem vindo ao servidor de vendas externas Empresa Exemplo." +
                                             "\r\n" +
-                                            "Versão do servidor: " + Const.VERSION_NAME + " (" + 63 + ")." +
+                                            "Versão do servidor: " + Const.VERSION_NAME + " (" + Const.VERSION_CODE + ")." +
                                             "\r\n" +
                                             "Favor autentifique-se" +
                                             "";
@@ -326,10 +326,10 @@ namespace Market.Vendas.Engine
 
                 #region Sse esta na versao do servidor de vendas
 
-                // 63 is this server's own build number, the same literal used in the welcome
+                // VERSION_CODE is this server's own build number, the same one shown in the welcome
                 // message. When the database requires a newer build, the client is turned away and
                 // a new version check is started.
-                if (63 < GestorInfo.Nr_versao_servidor_minimo)
+                if (Const.VERSION_CODE < GestorInfo.Nr_versao_servidor_minimo)
                 {
                     try
                     {
@@ -356,7 +356,7 @@ namespace Market.Vendas.Engine
 
                 // Databases whose version is below 6196 are refused. This bound must be raised
                 // whenever the queries in this class depend on newer database objects.
-                if (GestorInfo.Nr_versao_banco < 6196)
+                if (GestorInfo.Nr_versao_banco < Const.GESTOR_VERSAO_SCRIPT_MINIMO)
                 {
                     try
                     {
