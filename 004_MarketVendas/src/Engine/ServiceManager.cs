@@ -140,40 +140,40 @@ namespace Market.Vendas.Engine
                     // The keys registered here are the command words clients send. Each handler
                     // first calls PodeProcessarComando, which may write a notice and disconnect
                     // the client before anything else runs.
-                    server.Commands.Add("movel_info", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_MOVEL_INFO, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_MovelInfo(client, cmd, par, rawCmd);
                     });
-                    server.Commands.Add("ftp_config", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_FTP_CONFIG, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_FTPConfig(client, cmd, par, rawCmd);
                     });
-                    server.Commands.Add("gerar", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_GERAR, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_Gerar(client, cmd, par, rawCmd);
                     });
-                    server.Commands.Add("fat", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_FAT, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_Faturar(client, cmd, par, rawCmd);
                     });
-                    server.Commands.Add("cliente_pre", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_CLIENTE_PRE, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_ClientePre(client, cmd, par, rawCmd);
                     });
-                    server.Commands.Add("update", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_UPDATE, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_Update(client, cmd, par, rawCmd);
                     });
-                    server.Commands.Add("rota_dia", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_ROTA_DIA, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_RotaDia(client, cmd, par, rawCmd);
                     });                    
-                    server.Commands.Add("relatorio_vendedor", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_RELATORIO_VENDEDOR, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_RelatorioVendedor(client, cmd, par, rawCmd);
                     });
 
-                    server.Commands.Add("relatorio_cliente_historico", delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
+                    server.Commands.Add(Const.CMD_RELATORIO_CLIENTE_HISTORICO, delegate (ServerTcpLink client, String cmd, List<String> par, String rawCmd)
                     {
                         ExecutarComando_RelatorioClienteHistorico(client, cmd, par, rawCmd);
                     });
@@ -571,13 +571,13 @@ namespace Market.Vendas.Engine
                 }
 
 
-                client.WriteLine("Informações processadas", "190");
+                client.WriteLine("Informações processadas", Const.CMD_CODE_MOVEL_INFO_FINAL);
             }
             catch (Exception ex)
             {
                 if (client.Connected)
                 {
-                    client.WriteError("Erro ao processar informações sobre o dispositivo móvel", ex, "190");
+                    client.WriteError("Erro ao processar informações sobre o dispositivo móvel", ex, Const.CMD_CODE_MOVEL_INFO_FINAL);
                 }
             }
         }
@@ -599,7 +599,7 @@ namespace Market.Vendas.Engine
             {
                 manager.AddLine();
                 manager.AddLog("Iniciando comando ftp_config", true, true);
-                client.WriteLine("Iniciando retorno das configurações de FTP" + (!ListHelper.IsEmpty(pars) ? " -> " + pars[0] : ""), "200");                
+                client.WriteLine("Iniciando retorno das configurações de FTP" + (!ListHelper.IsEmpty(pars) ? " -> " + pars[0] : ""), Const.CMD_CODE_FTP_CONFIG_INICIO);                
 
                 // The local FTP address is chosen only when the first parameter is exactly
                 // "local", with case respected. Any other value, or no parameter, selects the
@@ -613,18 +613,18 @@ namespace Market.Vendas.Engine
                 manager.AddLog("Senha: *****************", true, true);
 
 
-                client.WriteLine(host, "201");
-                client.WriteLine(Manager.Configuracao.nr_porta_ftp.ToString(), "202");
-                client.WriteLine(Manager.Configuracao.nm_usuario_ftp, "203");
-                client.WriteLine(Manager.Configuracao.ds_senha_ftp, "204");
-                client.WriteLine(FtpUtils.DirBarra(Manager.Configuracao.ds_root_folder_ftp), "205");
+                client.WriteLine(host, Const.CMD_CODE_FTP_CONFIG_ADDRESS);
+                client.WriteLine(Manager.Configuracao.nr_porta_ftp.ToString(), Const.CMD_CODE_FTP_CONFIG_PORT);
+                client.WriteLine(Manager.Configuracao.nm_usuario_ftp, Const.CMD_CODE_FTP_CONFIG_USER_NAME);
+                client.WriteLine(Manager.Configuracao.ds_senha_ftp, Const.CMD_CODE_FTP_CONFIG_PASSWORD);
+                client.WriteLine(FtpUtils.DirBarra(Manager.Configuracao.ds_root_folder_ftp), Const.CMD_CODE_FTP_CONFIG_ROOT_FOLDER);
             }
             catch (Exception ex)
             {
                 manager.AddLogError("Erro ao enviar configurações do FTP", ex);
                 if (client.Connected)
                 {
-                    client.WriteError("Erro ao enviar configurações do FTP", ex, "230");
+                    client.WriteError("Erro ao enviar configurações do FTP", ex, Const.CMD_CODE_FTP_CONFIG_ERROR);
 
                 }
                 LogManager.LogError(ex);
@@ -639,7 +639,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Configurações de FTP enviadas", "290");
+                        client.WriteLine("Configurações de FTP enviadas", Const.CMD_CODE_FTP_CONFIG_FINAL);
 
                     }
                 }
@@ -664,12 +664,12 @@ namespace Market.Vendas.Engine
             {
                 manager.AddLine();
                 manager.AddLog("Iniciando comando gerar", true, true);
-                client.WriteLine("Iniciando geração do arquivo de atualização", "400");
+                client.WriteLine("Iniciando geração do arquivo de atualização", Const.CMD_CODE_GERAR_INICIO);
 
                 // The "progresso" option is passed to CreateDataBase as semDados. "zip" chooses
                 // the compressed output.
-                Boolean semDados = ListHelper.Exists(pars, "progresso");
-                Boolean zip = ListHelper.Exists(pars, "zip");
+                Boolean semDados = ListHelper.Exists(pars, Const.CMD_GERAR_PARAM_PROGRESSO);
+                Boolean zip = ListHelper.Exists(pars, Const.CMD_GERAR_PARAM_ZIP);
 
                 // The zip entry keeps the .db3 name even when the file on FTP ends in .zip.
                 String arquivoNome = "att_" + client.UserName + ".db3";
@@ -719,7 +719,7 @@ namespace Market.Vendas.Engine
                     throw new Exception("Não conseguiu copiar o arquivo de atualização do vendedor para o FTP!\r\n" + dest);
                 }
 
-                client.WriteLine(nome, "420");
+                client.WriteLine(nome, Const.CMD_CODE_GERAR_CONCLUIDO);
                 manager.AddLog("Arquivo de atualização gerado com sucesso", true, true);
             }
             catch (Exception ex)
@@ -741,7 +741,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Geração de atualização concluída", "490");
+                        client.WriteLine("Geração de atualização concluída", Const.CMD_CODE_GERAR_FINAL);
                     }
                 }
             }
@@ -766,7 +766,7 @@ namespace Market.Vendas.Engine
                 manager.AddLine();
                 manager.AddLog("Iniciando comando faturar", true, true);
 
-                client.WriteLine("Iniciando faturamento", "300");
+                client.WriteLine("Iniciando faturamento", Const.CMD_CODE_FAT_INICIO);
 
                 manager.AddLog("Parametros: " + pars.Count, true, true);
                 int i = 0;
@@ -899,7 +899,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Final do faturamento", "390");
+                        client.WriteLine("Final do faturamento", Const.CMD_CODE_FAT_FINAL);
                     }
                 }
             }
@@ -924,7 +924,7 @@ namespace Market.Vendas.Engine
                 manager.AddLine();
                 manager.AddLog("Iniciando comando cliente pré", true, true);
 
-                client.WriteLine("Iniciando pré cadastro de cliente", "cliente_pre");
+                client.WriteLine("Iniciando pré cadastro de cliente", Const.CMD_CLIENTE_PRE);
 
                 manager.AddLog("Parametros: " + pars.Count, true, true);
                 int i = 0;
@@ -1082,14 +1082,14 @@ namespace Market.Vendas.Engine
                                         String ms = DataReaderHelper.GetString(tr, "ds_retorno");
                                         if (!StringHelper.IsEmpty(ms, true))
                                         {
-                                            client.WriteLine(ms, "580");
+                                            client.WriteLine(ms, Const.CMD_CODE_CLIENTE_PRE_ERROR);
                                         }
                                     }
                                     else
                                     {
-                                        client.WriteLine("Pré cadastro realizado: " + clientePre.Nm_base, "520");
+                                        client.WriteLine("Pré cadastro realizado: " + clientePre.Nm_base, Const.CMD_CODE_CLIENTE_PRE_STATUS);
                                     }
-                                    client.WriteLine(clientePre.Nr_cpf_cnpj, "550");
+                                    client.WriteLine(clientePre.Nr_cpf_cnpj, Const.CMD_CODE_CLIENTE_PRE_GRAVADO);
                                 }
                                 tr.Close();
                             }
@@ -1124,7 +1124,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Final do pré cadastro de cliente", "590");
+                        client.WriteLine("Final do pré cadastro de cliente", Const.CMD_CODE_CLIENTE_PRE_FINAL);
                     }
                 }
             }
@@ -1342,7 +1342,7 @@ namespace Market.Vendas.Engine
                                 ((Decimal)(vlVenda)).ToString("n2") + ";" +
                                 ((Decimal)(mgLiqui)).ToString("n2") + "\n";
                         }
-                        client.WriteLine(sinc, "700");
+                        client.WriteLine(sinc, Const.CMD_RELATORIO_DADOS);
                     }
                     catch (Exception ex)
                     {
@@ -1374,7 +1374,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Final na sincronização", "790");
+                        client.WriteLine("Final na sincronização", Const.CMD_RELATORIO_FINAL);
                     }
                 }
             }
@@ -1498,7 +1498,7 @@ namespace Market.Vendas.Engine
                                 ((String)DataReaderHelper.GetString(dr, "total_venda")) + "\n";
                         }
                         dr.Close();
-                        client.WriteLine(sinc, "700");
+                        client.WriteLine(sinc, Const.CMD_RELATORIO_DADOS);
                     }
                     catch (Exception ex)
                     {
@@ -1530,7 +1530,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Final na sincronização", "790");
+                        client.WriteLine("Final na sincronização", Const.CMD_RELATORIO_FINAL);
                     }
                 }
             }
@@ -1657,7 +1657,7 @@ namespace Market.Vendas.Engine
 
                                         comando.ExecuteNonQuery();
 
-                                        client.WriteLine(rota.nr_dia + "-" + rota.cd_cliente, "650");
+                                        client.WriteLine(rota.nr_dia + "-" + rota.cd_cliente, Const.CMD_CODE_ROTA_DIA_GRAVADO);
                                     }
                                     catch (Exception ex)
                                     {
@@ -1695,7 +1695,7 @@ namespace Market.Vendas.Engine
                 {
                     if (client.Connected)
                     {
-                        client.WriteLine("Final da sincronização de rota diária", "690");
+                        client.WriteLine("Final da sincronização de rota diária", Const.CMD_CODE_ROTA_DIA_FINAL);
                     }
                 }
             }
