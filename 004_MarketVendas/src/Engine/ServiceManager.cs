@@ -1312,20 +1312,20 @@ namespace Market.Vendas.Engine
 
                             //Somar Valores
                             cont++;
-                            vlCusto = (Decimal)(vlCusto + DataReaderHelper.GetDecimal(dr, "vl_custo_real"));
-                            vlVenda = (Decimal)(vlVenda + DataReaderHelper.GetDecimal(dr, "vl_venda"));
+                            vlCusto = vlCusto + DataReaderHelper.GetDecimal(dr, "vl_custo_real");
+                            vlVenda = vlVenda + DataReaderHelper.GetDecimal(dr, "vl_venda");
                             // Margins are summed here so the footer can average them. For margins
                             // 10, 20 and 30 over 3 rows, the footer shows 20.00.
-                            prLiqui = (Decimal)(prLiqui + DataReaderHelper.GetDecimal(dr, "pr_mg_liquida"));
+                            prLiqui = prLiqui + DataReaderHelper.GetDecimal(dr, "pr_mg_liquida");
 
                             //ROW
                             sinc = sinc + "ROW;" +
 
-                                ((String)DataReaderHelper.GetString(dr, "nm_cliente")) + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "tp_periodo")) + "/" + ((String)DataReaderHelper.GetString(dr, "nr_ano")) + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "vl_custo_real_s")) + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "vl_venda_s")) + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "pr_mg_liquida_s")) + "\n"; ;
+                                DataReaderHelper.GetString(dr, "nm_cliente") + ";" +
+                                DataReaderHelper.GetString(dr, "tp_periodo") + "/" + DataReaderHelper.GetString(dr, "nr_ano") + ";" +
+                                DataReaderHelper.GetString(dr, "vl_custo_real_s") + ";" +
+                                DataReaderHelper.GetString(dr, "vl_venda_s") + ";" +
+                                DataReaderHelper.GetString(dr, "pr_mg_liquida_s") + "\n";
                         }
                         dr.Close();
 
@@ -1334,13 +1334,13 @@ namespace Market.Vendas.Engine
                         if (cont > 0)
                         {
                             //Media de valores
-                            Decimal mgLiqui = (Decimal)(prLiqui / cont);
+                            Decimal mgLiqui = prLiqui / cont;
 
                             //FOOTER
                             sinc = sinc + "FOOTER;" +
-                                ((Decimal)(vlCusto)).ToString("n2") + ";" +
-                                ((Decimal)(vlVenda)).ToString("n2") + ";" +
-                                ((Decimal)(mgLiqui)).ToString("n2") + "\n";
+                                vlCusto.ToString("n2") + ";" +
+                                vlVenda.ToString("n2") + ";" +
+                                mgLiqui.ToString("n2") + "\n";
                         }
                         client.WriteLine(sinc, Const.CMD_RELATORIO_DADOS);
                     }
@@ -1493,9 +1493,9 @@ namespace Market.Vendas.Engine
 
                                 DataReaderHelper.GetValue(dr, "codbarra").ToString() + ";" +
                                 DataReaderHelper.GetValue(dr, "descricao").ToString() + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "qt_item")) + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "venda_unit")) + ";" +
-                                ((String)DataReaderHelper.GetString(dr, "total_venda")) + "\n";
+                                DataReaderHelper.GetString(dr, "qt_item") + ";" +
+                                DataReaderHelper.GetString(dr, "venda_unit") + ";" +
+                                DataReaderHelper.GetString(dr, "total_venda") + "\n";
                         }
                         dr.Close();
                         client.WriteLine(sinc, Const.CMD_RELATORIO_DADOS);
