@@ -68,16 +68,16 @@ namespace Market.Vendas.Engine
                         {
                             LogManager.LogLine("OK");
 
-                            VersaoXML versao = (VersaoXML)XMLSerializer.Deserialize<VersaoXML>(filePath);
+                            VersaoXML versao = XMLSerializer.Deserialize<VersaoXML>(filePath);
 
                             LogManager.LogLine(
                                 " =>  Versão atual: " 
-                                + (63 
+                                + (Const.VERSION_CODE 
                                 + " (" 
                                 + Const.VERSION_NAME 
                                 + ")").PadRight(15)                            
                                 + " Script mínimo do Market Gestor: " 
-                                + 6196
+                                + Const.GESTOR_VERSAO_SCRIPT_MINIMO
                             );
 
                             LogManager.LogLine(
@@ -92,7 +92,7 @@ namespace Market.Vendas.Engine
 
                             File.Delete(filePath);
 
-                            if (versao.Server.VersionCode > 63)
+                            if (versao.Server.VersionCode > Const.VERSION_CODE)
                             {
                                 if (Market.Vendas.Control.GestorInfo.Nr_versao_banco < versao.Server.ScriptMinimoGestor)
                                 {
@@ -225,12 +225,12 @@ namespace Market.Vendas.Engine
             }
 
             string msgScriptAtual = "Script atual do Gestor: " + Market.Vendas.Control.GestorInfo.Nr_versao_banco;
-            string msgScriptNecessario = "Script necessário: " + 6196;
+            string msgScriptNecessario = "Script necessário: " + Const.GESTOR_VERSAO_SCRIPT_MINIMO;
 
-            LogManager.LogLine(" =>       Versão atual: " + 63 + " (" + Const.VERSION_NAME + ")    Script mínimo: " + 6196);
+            LogManager.LogLine(" =>       Versão atual: " + Const.VERSION_CODE + " (" + Const.VERSION_NAME + ")    Script mínimo: " + Const.GESTOR_VERSAO_SCRIPT_MINIMO);
             LogManager.LogLine(" => Versão requisitada: " + Market.Vendas.Control.GestorInfo.Nr_versao_servidor_minimo + " (" + Market.Vendas.Control.GestorInfo.Nm_versao_servidor_minimo + ")     Script atual: " + Market.Vendas.Control.GestorInfo.Nr_versao_banco);
 
-            if (63 < Market.Vendas.Control.GestorInfo.Nr_versao_servidor_minimo)
+            if (Const.VERSION_CODE < Market.Vendas.Control.GestorInfo.Nr_versao_servidor_minimo)
             {
                 LogManager.LogAlert("VERSÃO ATUAL DO SERVIDOR DE VENDAS NÃO É MAIS SUPORTADA PELO MARKET GESTOR, INICIANDO ATUALIZAÇÃO");
 
@@ -240,7 +240,7 @@ namespace Market.Vendas.Engine
             }
             else
             {
-                if (Market.Vendas.Control.GestorInfo.Nr_versao_banco < 6196)
+                if (Market.Vendas.Control.GestorInfo.Nr_versao_banco < Const.GESTOR_VERSAO_SCRIPT_MINIMO)
                 {
                     string msg = "Versão Atual do Market Gestor não é suportada pelo servidor de vendas externo. Atualize o Market Gestor para continuar.";
 
