@@ -59,7 +59,7 @@ namespace Market.Vendas.Control{
                     if(DatabaseLoader.Load(pedido, true, connPedidoTmp)) {
                     
                         #region Faturar Pedido
-                        if(socket != null) socket.WriteLine("Faturando pedido: " + cd_pedido + " => " + pedido.Nm_cliente + " - " + pedido.Vl_pedido.ToString("R$ ##,##0.00"), "310");
+                        if(socket != null) socket.WriteLine("Faturando pedido: " + cd_pedido + " => " + pedido.Nm_cliente + " - " + pedido.Vl_pedido.ToString("R$ ##,##0.00"), Const.CMD_CODE_FAT_STATUS);
 
 
                         using(IDbTransaction tran = connGestor.BeginTransation()) {
@@ -99,7 +99,7 @@ namespace Market.Vendas.Control{
                                 if(socket != null) {
                                     MovelInfo movelInfo = (MovelInfo)socket.Session.Find("movel_info");
 
-                                    socket.WriteLine(pedido.Cd_pedido + " Pedido confirmado", "320");
+                                    socket.WriteLine(pedido.Cd_pedido + " Pedido confirmado", Const.CMD_CODE_FAT_PEDIDO_GRAVADO);
 
                                     // Devices with VersionCode 40 or lower get no confirmation
                                     // step, so the commit follows right after "320" is sent.
@@ -111,9 +111,9 @@ namespace Market.Vendas.Control{
                                         // From VersionCode 52 the device also expects an "OK" with
                                         // code "329", sent whether or not the reply was "321".
                                         if(movelInfo.VersionCode >= 52) {
-                                            socket.WriteLine("OK", "329");
+                                            socket.WriteLine("OK", Const.CMD_CODE_FAT_PEDIDO_FINALIZADO_SERVIDOR);
                                         }
-                                        if(ret == null || !ret.Equals("321")) {
+                                        if(ret == null || !ret.Equals(Const.CMD_CODE_FAT_PEDIDO_FINALIZADO_MOVEL)) {
                                             throw new Exception("Erro ao receber confimação de pedido faturado do dispositivo móvel. ret: " + (ret ?? "null"));
                                         }
                                     }
@@ -133,7 +133,7 @@ namespace Market.Vendas.Control{
                                 // Code "330" is sent only while the socket is still connected,
                                 // since the failure may be the lost connection itself.
                                 if(socket != null && socket.Connected) {
-                                    socket.WriteLine(pedido.Cd_pedido + " Erro ao faturar pedido", "330");
+                                    socket.WriteLine(pedido.Cd_pedido + " Erro ao faturar pedido", Const.CMD_CODE_FAT_PEDIDO_ERROR);
                                 }
                                 // Rethrowing with "throw e" resets the stack trace to this line.
                                 throw e;
@@ -257,7 +257,7 @@ namespace Market.Vendas.Control{
                 #region Query Itens
                 // Sale quotations take only Venda items and bonus quotations only Bonificacao
                 // items; Devolucao items are handled in the returns step.
-                List<PedidoItem> itens = pedido.Produtos.FindAll(delegate(PedidoItem i) { return (int)i.Tp_item == (isBonificacao ? (int)PedidoItemTipo.Bonificacao : (int)PedidoItemTipo.Venda); });
+                List<PedidoItem> itens = pedido.Produtos.FindAll(delegate(PedidoItem i) { return i.Tp_item == (isBonificacao ? PedidoItemTipo.Bonificacao : PedidoItemTipo.Venda); });
                 int item_sequence = 1;
                 double percentual = 0;
 
@@ -297,7 +297,7 @@ namespace Market.Vendas.Control{
                                     if(socket != null) {
                                         // The device is told of the stock shortfall with code
                                         // "1501" before the exception rolls the transaction back.
-                                        socket.WriteError("Saldo insuficiente para o item: " + item.Nr_produto + " - " + item.Nm_produto + " - Pedido " + cd_pedido, null, "1501");
+                                        socket.WriteError("Saldo insuficiente para o item: " + item.Nr_produto + " - " + item.Nm_produto + " - Pedido " + cd_pedido, null, Const.CMD_CODE_ERROR_SALDO_INSUFICIENTE);
                                     }
                                 }
                                 else {
@@ -320,7 +320,7 @@ namespace Market.Vendas.Control{
                         // after a rise of at least 2.5 points, which limits socket traffic on long
                         // orders.
                         if(item_sequence == 1 || item_sequence == itens.Count || percentualTmp - percentual >= 2.5) {
-                            socket.WriteLine(Convert.ToInt32(percentualTmp).ToString(), "411");
+                            socket.WriteLine(Convert.ToInt32(percentualTmp).ToString(), Const.CMD_CODE_GERAR_PROGRESSO);
                             percentual = percentualTmp;
                         }
                     }
@@ -421,7 +421,7 @@ namespace Market.Vendas.Control{
                 if(socket != null) {
                     // A final "411" with "OK" marks the end of each quotation, so a sale with a
                     // bonus sends it twice.
-                    socket.WriteLine("OK", "411");
+                    socket.WriteLine("OK", Const.CMD_CODE_GERAR_PROGRESSO);
                 }
             }
             finally {
