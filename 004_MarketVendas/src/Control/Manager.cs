@@ -86,7 +86,7 @@ namespace Market.Vendas.Control{
             Lib.Persistence.Database.SGDB.Postgre.PostgreConnection gestorConnection = new Lib.Persistence.Database.SGDB.Postgre.PostgreConnection(GetGestorStringConnection());
             // Failing to set the application name is ignored; the connection is still usable.
             try {
-                gestorConnection.SetApplicationName("Market Vendas Server");
+                gestorConnection.SetApplicationName(Const.POSTGRES_APP_NAME);
             } catch {
             }
             return gestorConnection;
