@@ -18,7 +18,7 @@ namespace Market.Vendas.Control {
     /// list is not locked.
     /// </summary>
     public class UserActionManager {
-        private static List<UserActionManager> instance = new List<UserActionManager>();
+        private static List<UserActionManager> instances = new List<UserActionManager>();
 
         private const int DIAS_HISTORICO = 15;
         public string UserName { get; set; }        
@@ -28,19 +28,19 @@ namespace Market.Vendas.Control {
             get {
                 // Path.Combine with a single element returns it unchanged, so the result is
                 // RootFolder plus the subfolder with a trailing backslash.
-                return System.IO.Path.Combine(new string[] { RootFolder + @"Att\" });
+                return System.IO.Path.Combine(RootFolder + @"Att\");
             }
         }
 
         public string FolderPedido {
             get {
-                return System.IO.Path.Combine(new string[] { RootFolder + @"Pedido\" });
+                return System.IO.Path.Combine(RootFolder + @"Pedido\");
             }
         }
 
         public string FolderClientPre {
             get {
-                return System.IO.Path.Combine(new string[] { RootFolder + @"ClientePre\" });
+                return System.IO.Path.Combine(RootFolder + @"ClientePre\");
             }
         }
 
@@ -60,10 +60,10 @@ namespace Market.Vendas.Control {
             if (userName.IsEmpty(true)) return null;
             // Matching ignores case, so "ana" and "ANA" share one manager and its folder, which is
             // named after the first spelling seen.
-            var mgr = instance.Find(u => u.UserName.ToUpper().Equals(userName.ToUpper()));
+            var mgr = instances.Find(u => u.UserName.ToUpper().Equals(userName.ToUpper()));
             if (mgr == null) {
                 mgr = new UserActionManager(userName);
-                instance.Add(mgr);
+                instances.Add(mgr);
             }
 
             return mgr;
@@ -121,9 +121,9 @@ namespace Market.Vendas.Control {
                 }                
 
                 // The RotaDia folder is not scanned here, so its history files are never removed.
-                DirectoryInfo dirAtt = Directory.Exists(this.FolderAtt) ? new DirectoryInfo(new string[] { this.FolderAtt }[0]) : null;
-                DirectoryInfo dirPedido = Directory.Exists(this.FolderPedido) ? new DirectoryInfo(new string[] { this.FolderPedido }[0]) : null;
-                DirectoryInfo dirClientPre = Directory.Exists(this.FolderClientPre) ? new DirectoryInfo(new string[] { this.FolderClientPre }[0]) : null;
+                DirectoryInfo dirAtt = Directory.Exists(this.FolderAtt) ? new DirectoryInfo(this.FolderAtt) : null;
+                DirectoryInfo dirPedido = Directory.Exists(this.FolderPedido) ? new DirectoryInfo(this.FolderPedido) : null;
+                DirectoryInfo dirClientPre = Directory.Exists(this.FolderClientPre) ? new DirectoryInfo(this.FolderClientPre) : null;
                 files = new FileInfo[] { };
 
                 if (dirAtt != null) {
