@@ -251,11 +251,9 @@ namespace Market.Vendas.Control {
         }
 
         private Dictionary<string, object> GetGestorParamsDictionaty(Usuario user) {
-            var dict = new Dictionary<string, object>() {
+            return new Dictionary<string, object>() {
                 { "cd_base_vendedor", user.cd_vendedor }
             };
-
-            return dict;
         }
     }
 
