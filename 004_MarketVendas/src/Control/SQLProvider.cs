@@ -460,14 +460,14 @@ and   r.vl_saldo > 0 ";
     }
 
     /// <summary>
-    /// nr_versao_banco_dados is fixed at 15 in the text. Each setting is read with a default value:
+    /// nr_versao_banco_dados is fixed at MOVEL_VERSAO_BANCO_DADOS (15) in the text. Each setting is read with a default value:
     /// the _str flags become booleans through the comparison = 'S'. cd_base_vendedor is put into
     /// the text as an integer, and 0 when there is no user.
     /// </summary>
     private static string GetSelectParametro(int cd_base_vendedor)
     {
       return @"select
-                        " + 15 + @" as nr_versao_banco_dados,
+                        " + MobileDataBase.MOVEL_VERSAO_BANCO_DADOS + @" as nr_versao_banco_dados,
                         cast(current_timestamp as dm_datahora) as dh_atualizacao,
                         cast(sistema.fn_get_parametro('MOVEL_TP_VENDA_CLIENTE_BLOQUEADO', 1) as integer) as tp_venda_cliente_bloqueado,
                         sistema.fn_get_parametro_float('MOVEL_PR_DESCONTO_MAXIMO', 0) as pr_desconto_maximo,
