@@ -320,7 +320,7 @@ namespace Market.Vendas.Control{
                         // after a rise of at least 2.5 points, which limits socket traffic on long
                         // orders.
                         if(item_sequence == 1 || item_sequence == itens.Count || percentualTmp - percentual >= 2.5) {
-                            socket.WriteLine(Convert.ToInt32(percentualTmp).ToString(), Const.CMD_CODE_GERAR_PROGRESSO);
+                            socket.WriteLine(Convert.ToInt32(percentualTmp).ToString(), "411");
                             percentual = percentualTmp;
                         }
                     }
@@ -421,7 +421,7 @@ namespace Market.Vendas.Control{
                 if(socket != null) {
                     // A final "411" with "OK" marks the end of each quotation, so a sale with a
                     // bonus sends it twice.
-                    socket.WriteLine("OK", Const.CMD_CODE_GERAR_PROGRESSO);
+                    socket.WriteLine("OK", "411");
                 }
             }
             finally {
