@@ -924,7 +924,7 @@ namespace Market.Vendas.Engine
                 manager.AddLine();
                 manager.AddLog("Iniciando comando cliente pré", true, true);
 
-                client.WriteLine("Iniciando pré cadastro de cliente", Const.CMD_CLIENTE_PRE);
+                client.WriteLine("Iniciando pré cadastro de cliente", "cliente_pre");
 
                 manager.AddLog("Parametros: " + pars.Count, true, true);
                 int i = 0;
